@@ -1,0 +1,54 @@
+using System.Diagnostics.CodeAnalysis;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.ManicTimeGrammar;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+#pragma warning disable CA1416
+
+[SuppressMessage("Interoperability", "CA1416:This call site is reachable on all platforms.",
+    Justification = "Plugin known to only execute on Windows")]
+public class ExchangeCalendarActivityFetcher : IActivityFetcher
+{
+    private readonly ITimelineEntityFactory _timelineEntityFactory;
+    private readonly Office365Credentials _credentials;
+    private readonly Office365CalendarService _office365CalenderService;
+    private readonly IPE _iIpe;
+    private readonly GlobalAppSettings _globalAppSettings;
+
+    public ExchangeCalendarActivityFetcher(
+        ITimelineEntityFactory timelineEntityFactory,
+        Office365Credentials credentials,
+        Office365CalendarService office365CalenderService,
+        IPE iIpe,
+        GlobalAppSettings globalAppSettings)
+    {
+        _timelineEntityFactory = timelineEntityFactory;
+        _credentials = credentials;
+        _office365CalenderService = office365CalenderService;
+        _iIpe = iIpe;
+        _globalAppSettings = globalAppSettings;
+    }
+
+    /// <summary>
+    /// Each Enumerate call makes a new calendar query for the day range, and the query text and
+    /// node behaviour do not change the result.
+    /// </summary>
+    public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
+        DefaultNodeBehavior defaultNodeBehavior)
+    {
+        var activities = _office365CalenderService.GetActivities(startDate, endDate);
+
+        Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
+        Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
+
+        // Activities are yielded in ascending end time no matter what order the calendar service
+        // returns them in, and ties keep the service's order.
+        foreach (var activity in activities.OrderBy(a => a.EndTime))
+            yield return activity;
+    }
+}

@@ -1,0 +1,79 @@
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Helpers;
+using System.Diagnostics.CodeAnalysis;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+#pragma warning disable CA1416
+
+[SuppressMessage("Interoperability", "CA1416:This call site is reachable on all platforms.",
+    Justification = "Plugin known to only execute on Windows")]
+public class ExchangeCalendarDayViewLoader : IDayViewLoader
+{
+    private readonly ITimelineEntityFactory _timelineEntityFactory;
+    private readonly Office365Credentials _credentials;
+    private readonly Office365CalendarService _office365CalenderService;
+    private readonly IPE _iIpe;
+    private readonly GlobalAppSettings _globalAppSettings;
+
+    public ExchangeCalendarDayViewLoader(
+        ITimelineEntityFactory timelineEntityFactory,
+        Office365Credentials credentials,
+        Office365CalendarService office365CalenderService, 
+        IPE iIpe, 
+        GlobalAppSettings globalAppSettings)
+    {
+        _timelineEntityFactory = timelineEntityFactory;
+        _credentials = credentials;
+        _office365CalenderService = office365CalenderService;
+        _iIpe = iIpe;
+        _globalAppSettings = globalAppSettings;
+    }
+
+    public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime,
+        Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+    {
+        // Loading runs on a worker thread, so onLoadComplete is called from that thread and not
+        // from the caller's.
+        ThreadHelper.QueueUserWorkItem(() =>
+        {
+            // The keys are copied once so the same timeline set is used both for the results and
+            // for the failure map.
+            var timelines = timelinesWithTimestamps.Keys.ToArray();
+            var results = new Dictionary<Timeline, DayViewLoadResult>();
+            foreach (var timeline in timelines)
+            {
+                try
+                {
+                    Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
+                    Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
+
+                    // Local times become fractional day counts from DateTime.MinValue, so 06:00 on
+                    // a day adds 0.25 to the whole-day count.
+                    var activities = _office365CalenderService.GetActivities((fromLocalTime - DateTime.MinValue).TotalDays,
+                        (toLocalTime - DateTime.MinValue).TotalDays);
+
+                    var visibleActivities = activities.ToArray();
+
+                    // Each timeline gets the full, unfiltered set of appointments and no groups.
+                    results.Add(timeline, new DayViewLoadResult(visibleActivities, [], null));
+                }
+                catch (Exception exception)
+                {
+                    // One failing timeline fails the whole load, so every timeline is mapped to a
+                    // null result, including ones that had already loaded.
+                    onLoadComplete(timelines.ToDictionary(timeline => timeline, timeline => (DayViewLoadResult)null), exception);
+                    return;
+                }
+            }
+            
+            // Complete with no error.
+            onLoadComplete(results, null);
+        });
+    }
+}
+#pragma warning restore CA1416

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Client.Views.DayView;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Folders;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.Helpers;
+using Oblatix.ManicTime.Shared.ManicTimeGrammar;
+using Oblatix.ManicTime.Shared.Time;
+using ManicTime.GoogleCalendar;
+
+#nullable enable
+#pragma warning disable
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    /// <summary>
+    /// Pages through a timeline's Google Calendar events one day at a time.
+    /// </summary>
+    public class GoogleCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+
+        private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+        private readonly GlobalAppSettings _globalAppSettings;
+
+        public GoogleCalendarActivityFetcher(
+            ITimelineEntityFactory timelineEntityFactory,
+            GoogleCalendarImporter googleCalendarImporter,
+            GlobalAppSettings globalAppSettings)
+        {
+            _timelineEntityFactory = timelineEntityFactory;
+            _googleCalendarImporter = googleCalendarImporter;
+            _globalAppSettings = globalAppSettings;
+        }
+
+        /// <summary>
+        /// This is a lazy iterator. The day-start shift is read and each day's events are fetched
+        /// only as the caller enumerates.
+        /// </summary>
+        public IEnumerable<Activity> Enumerate(
+            Timeline timeline,
+            int startDate,
+            int endDate,
+            string query,
+            DefaultNodeBehavior defaultNodeBehavior)
+        {
+            // The shift is read once per enumeration, so every day in the range uses the same day
+            // boundaries.
+            var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+
+            // Walks the days from endDate back to startDate, so the newest day comes first.
+            // Nothing is yielded when startDate is greater than endDate.
+            for (var date = endDate; date >= startDate; date--)
+            {
+                var googleCalendarEvents = _googleCalendarImporter.GetEvents(
+                    ((GoogleCalendarTimeline) timeline).TimelineKey,
+                    () => _timelineEntityFactory.Create<Group>(timeline),
+                    () => _timelineEntityFactory.Create<Activity>(timeline),
+                    ((GoogleCalendarTimeline) timeline).CalendarsToShow,
+                    date.AsStartDateTime(dayStartShift),
+                    date.AsEndDateTime(dayStartShift));
+
+                // Within a day, activities are ordered by end time, latest first, to match the day
+                // order.
+                foreach (var googleCalendarEvent in googleCalendarEvents.OrderByDescending(a=>a.EndTime))
+                {
+                    yield return googleCalendarEvent;
+                }
+            }
+        }
+    }
+}
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+
+        private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+        public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, GoogleCalendarImporter googleCalendarImporter)
+        {
+            _timelineEntityFactory = timelineEntityFactory;
+            _googleCalendarImporter = googleCalendarImporter;
+        }
+
+        /// <summary>
+        /// Returns at once; loading runs on a worker thread, so onLoadComplete is called from that
+        /// thread. It is called once per timeline, in key order, with a one-entry dictionary.
+        /// </summary>
+        public void BeginLoad(
+           
+            Dictionary<Timeline, object> timelinesWithTimestamps, 
+            DateTime fromLocalTime, 
+            DateTime toLocalTime, 
+            Action<Dictionary<Timeline, DayViewLoadResult>, Exception?> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                try
+                {
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        try
+                        {
+                            // The events are fetched inside the value selector, so an exception
+                            // from the fetch lands in the per-timeline catch before onLoadComplete
+                            // is called.
+                            onLoadComplete(new[] { timeline }.ToDictionary(
+                                a => a,
+                                a =>
+                                {
+                                    var googleCalendarTimeline = (GoogleCalendarTimeline)a;
+
+                                    return new DayViewLoadResult(_googleCalendarImporter.GetEvents(
+                                            googleCalendarTimeline.TimelineKey,
+                                            () => _timelineEntityFactory.Create<Group>(timeline),
+                                            () => _timelineEntityFactory.Create<Activity>(timeline),
+                                            googleCalendarTimeline.CalendarsToShow,
+                                            fromLocalTime,
+                                            toLocalTime),
+                                        new Folder[] { },
+                                        null);
+                                }),
+                                null);
+
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failure for one timeline is reported with a null result and its
+                            // exception, and the loop moves on to the next timeline.
+                            onLoadComplete(new[] { timeline }.ToDictionary(
+                                a => a,
+                                a => (DayViewLoadResult)null),
+                                ex);
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // If the loop itself fails, every timeline is reported as failed with the same
+                    // exception, including timelines that were already reported.
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(
+                            a => a,
+                            a => (DayViewLoadResult)null),
+                        ex);
+                }
+            });
+        }
+    }
+}

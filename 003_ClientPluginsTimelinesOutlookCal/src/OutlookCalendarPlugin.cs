@@ -1,0 +1,59 @@
+using Oblatix.ManicTime.Shared.Plugins;
+using Oblatix.ManicTime.Plugins.Timelines;
+using ManicTime;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ClientPlugins.Timelines.OutlookCalendar;
+
+[Plugin]
+public class OutlookCalendarPlugin
+{
+    /// <summary>
+    /// The source and timeline type names are the same string.
+    /// </summary>
+    public const string SourceTypeName = "ManicTime/OutlookCalendar";
+    public const string TimelineTypeName = "ManicTime/OutlookCalendar";
+
+    private const string PluginNameResourceKey = "ManicTime.Plugin.OutlookCalendar.Name";
+}
+
+/// <summary>
+/// Registers the loader and fetcher as singletons, so one instance is shared for the app's
+/// lifetime.
+/// </summary>
+public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
+{
+    public void ConfigureServices(IServiceCollection services)
+    {
+        services.AddSingleton<OutlookCalendarDayViewLoader>();
+        services.AddSingleton<OutlookCalendarActivityFetcher>();
+    }
+}
+
+public class OutlookCalendarTimeline : Timeline
+{
+    public List<OutlookCalendar> OutlookCalendars
+    {
+        // On first read, an empty list is stored back into Properties so later edits to it
+        // persist.
+        get => GetPropertyValueOrDefault<List<OutlookCalendar>>("OutlookCalendars") ??
+               (OutlookCalendars = new List<OutlookCalendar>());
+        set => Properties["OutlookCalendars"] = value;
+    }
+
+    public bool UseCategories
+    {
+        // Defaults to true and stores that default on first read.
+        get => GetPropertyValueOrDefault<bool?>("UseCategories") ?? (UseCategories = true);
+        set => Properties["UseCategories"] = value;
+    }
+
+    public OutlookCalendarTimeline(
+        TimelineType timelineType,
+        string typeName,
+        string genericTypeName,
+        Func<Timeline, string> getDefaultDisplayName) :
+        base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+    {
+    }
+}

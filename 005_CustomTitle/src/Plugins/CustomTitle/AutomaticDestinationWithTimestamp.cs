@@ -1,0 +1,25 @@
+using System;
+using JumpList.Automatic;
+
+namespace Plugins.CustomTitle;
+
+/// <summary>
+/// Keeps a jump-list entry together with a timestamp supplied by the caller; the timestamp is
+/// stored as given, not derived from the entry.
+/// </summary>
+public class AutomaticDestinationWithTimestamp
+{
+    private readonly AutomaticDestination automaticDestination; // global::JumpList.Automatic.AutomaticDestination
+
+	private readonly DateTime timestamp; // global::System.DateTime
+
+	public AutomaticDestination AutomaticDestination => automaticDestination;
+
+	public DateTime Timestamp => timestamp;
+
+	public AutomaticDestinationWithTimestamp(AutomaticDestination automaticDestination, DateTime timestamp)
+    {
+        this.automaticDestination = automaticDestination;
+        this.timestamp = timestamp;
+    }
+}
