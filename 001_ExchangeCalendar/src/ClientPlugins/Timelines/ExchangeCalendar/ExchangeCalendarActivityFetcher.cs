@@ -35,16 +35,26 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
     }
 
     /// <summary>
-    /// Each Enumerate call makes a new calendar query for the day range, and the query text and
-    /// node behaviour do not change the result.
+    /// Each Enumerate call queries the calendars once for every day of the range, and the query text
+    /// and node behaviour do not change the result.
     /// </summary>
     public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
         DefaultNodeBehavior defaultNodeBehavior)
     {
-        var activities = _office365CalenderService.GetActivities(startDate, endDate);
-
         Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
         Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
+
+        var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+        if (exchangeTimeline.AccessToken != null)
+            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+
+        // The importer builds one day at a time: all-day items span the day it is given.
+        var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+        var activities = new List<Activity>();
+        for (var date = startDate; date <= endDate; date++)
+            activities.AddRange(ExchangeCalendarImporter.GetEvents(exchangeTimeline, groupSelector, activitySelector,
+                date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift),
+                _office365CalenderService, _iIpe.Decrypt, dayStartShift));
 
         // Activities are yielded in ascending end time no matter what order the calendar service
         // returns them in, and ties keep the service's order.

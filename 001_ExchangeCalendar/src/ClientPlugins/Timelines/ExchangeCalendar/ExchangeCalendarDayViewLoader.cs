@@ -52,10 +52,15 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
                     Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
                     Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
 
-                    // Local times become fractional day counts from DateTime.MinValue, so 06:00 on
-                    // a day adds 0.25 to the whole-day count.
-                    var activities = _office365CalenderService.GetActivities((fromLocalTime - DateTime.MinValue).TotalDays,
-                        (toLocalTime - DateTime.MinValue).TotalDays);
+                    // A saved token is taken into the shared credentials, so a timeline whose token
+                    // is still valid loads without a sign-in.
+                    var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
+                    if (exchangeTimeline.AccessToken != null)
+                        _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
+
+                    var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline, groupSelector, activitySelector,
+                        fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt,
+                        _globalAppSettings.GetSnapshot().GetDayStartShift());
 
                     var visibleActivities = activities.ToArray();
 

@@ -1,8 +1,8 @@
 using System;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Plugins.EntityBuilders;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Plugins.EntityBuilders;
+using Finkit.ManicTime.Plugins.Timelines;
 using ManicTime.Common;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Microsoft.Identity.Client;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

@@ -208,12 +208,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var group = getNewGroup();
 
             group.Color = ColorHelper.RgbValuesToColor(255, 112, 166);
-            
-            // The display key is copied before the display name is set, so it takes the name the
-            // new group arrived with, not "Outlook".
-            group.DisplayKey = group.DisplayName;
 
             group.DisplayName = "Outlook";
+            // As in the other builders, the display key is copied from the name just set.
+            group.DisplayKey = group.DisplayName;
             group.SourceId = "Outlook";
             
             var i = 0;
