@@ -1,15 +1,16 @@
-using Oblatix.ManicTime.Common.Win32.COM;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Shared.DayStartShifting;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
-using Oblatix.ManicTime.Shared.Reporting.ActivityReport;
+using Finkit.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Reporting.ActivityReport;
 using System.Collections;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Common;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
 

@@ -1,5 +1,10 @@
-using Oblatix.ManicTime.Shared.Plugins;
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -15,6 +20,46 @@ public class OutlookCalendarPlugin
     public const string TimelineTypeName = "ManicTime/OutlookCalendar";
 
     private const string PluginNameResourceKey = "ManicTime.Plugin.OutlookCalendar.Name";
+
+    /// <summary>
+    /// Registers the timeline type, its factories, the activity fetcher, the source type and the day
+    /// view loader with the host.
+    /// </summary>
+    public OutlookCalendarPlugin(
+        ITranslator translator,
+        ITimelineTypeRegistry timelineTypeRegistry,
+        ISourceTypeRegistry sourceTypeRegistry,
+        PluginContext pluginContext,
+        OutlookCalendarDayViewLoader loader,
+        OutlookCalendarActivityFetcher activityFetcher)
+    {
+        var timelineType = new TimelineType(
+            pluginContext.Spec,
+            TimelineTypeName,
+            () => translator.GetTranslation(PluginNameResourceKey)).WithAllowMultipleInstances();
+
+        timelineTypeRegistry.RegisterTimeline(timelineType);
+
+        timelineTypeRegistry.RegisterTimelineFactory(
+            TimelineTypeName,
+            () => new OutlookCalendarTimeline(
+                timelineType,
+                TimelineTypeName,
+                TimelineTypeName,
+                t => t.TimelineType.GetDefaultDisplayName()));
+
+        // The importer gives each activity exactly one group.
+        timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
+
+        sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, activityFetcher);
+
+        sourceTypeRegistry.RegisterSourceType(new SourceType(
+            SourceTypeName,
+            () => translator.GetTranslation(PluginNameResourceKey),
+            1));
+
+        sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
+    }
 }
 
 /// <summary>

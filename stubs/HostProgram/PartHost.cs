@@ -32,12 +32,13 @@ public class PartHost
     public PartHost(string part, string contentDir)
     {
         var assembly = Assembly.Load(Parts.GetValueOrDefault(part, part));
-        var types = assembly.GetTypes().Where(t => t is { IsClass: true, IsAbstract: false }).ToArray();
-        var context = new PluginContext(Path.GetDirectoryName(assembly.Location)!, contentDir);
+        var types = LoadableTypes(assembly).Where(t => t is { IsClass: true, IsAbstract: false }).ToArray();
+        var context = new PluginContext(Path.GetDirectoryName(assembly.Location)!, contentDir) { Spec = assembly.GetName().Name };
 
         var services = new ServiceCollection();
         services.AddSingleton(context);
         services.AddSingleton<ILoggerFactory>(LoggerFactory.Create(_ => { }));
+        HostServices.Add(services, contentDir);
         foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t)))
         {
             var wantsContext = type.GetConstructors().Any(c => c.GetParameters().Any(p => p.ParameterType == typeof(PluginContext)));
@@ -58,6 +59,19 @@ public class PartHost
         DocumentRetreivers = Join(Services.GetServices<IDocumentRetreiver>(), types, typeof(DocumentRetreiverAttribute))
             .OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0).ToArray();
         StatusProviders = Join(Services.GetServices<IApplicationStatusProvider>(), types, typeof(ApplicationStatusProviderAttribute)).ToArray();
+    }
+
+    /// <summary>The part's types; its WPF views cannot load here (no WPF at run time) and are left out.</summary>
+    private static IEnumerable<Type> LoadableTypes(Assembly assembly)
+    {
+        try
+        {
+            return assembly.GetTypes();
+        }
+        catch (ReflectionTypeLoadException exception)
+        {
+            return exception.Types.OfType<Type>();
+        }
     }
 
     private IEnumerable<T> Join<T>(IEnumerable<T> registered, Type[] types, Type marker) where T : class

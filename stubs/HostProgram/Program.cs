@@ -2,6 +2,8 @@
 // reads commands from standard input, one a line, and prints each result:
 //   document <process> <process id|-> <major version|-> <window handle> [title]
 //   status <process> <process id|-> <major version|-> <window handle>
+//   dayview <timeline settings file> <yyyy-MM-dd>
+//   fetch <timeline settings file> <from yyyy-MM-dd> <to yyyy-MM-dd>
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
 namespace HostProgram;
@@ -63,6 +65,10 @@ public static class Program
             case "status":
                 var status = host.GetStatus(new ActiveProcess { ProcessName = words[1], ProcessId = Number(2), ProductMajorPart = Number(3) }, Number(4) ?? 0);
                 return "status: " + (status?.ToString() ?? "none");
+            case "dayview":
+                return CalendarCommands.DayView(host, words[1], words[2]);
+            case "fetch":
+                return CalendarCommands.Fetch(host, words[1], words[2], words[3]);
             default:
                 return "unknown command: " + words[0];
         }

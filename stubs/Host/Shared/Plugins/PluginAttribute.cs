@@ -22,6 +22,9 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
 
         /// <summary>The part's own data folder.</summary>
         public string ContentDir { get; }
+
+        /// <summary>The part's name, as its timeline types record it.</summary>
+        public string Spec { get; init; }
     }
 }
 
