@@ -1,0 +1,8 @@
+// Stand-in for the host's object extensions.
+namespace Finkit.ManicTime.Shared
+{
+    public static class ObjectExtensions
+    {
+        public static bool IsAnyOf<T>(this T value, params T[] values) => values.Contains(value);
+    }
+}
