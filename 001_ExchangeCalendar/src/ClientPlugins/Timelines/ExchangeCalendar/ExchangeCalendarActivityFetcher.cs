@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Shared.AppSettings;

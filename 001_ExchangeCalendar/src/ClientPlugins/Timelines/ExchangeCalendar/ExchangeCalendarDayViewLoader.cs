@@ -1,4 +1,5 @@
 using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;

@@ -1,9 +1,7 @@
 using System;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Shared.Logging;
-using Finkit.ManicTime.Plugins.EntityBuilders;
 using Finkit.ManicTime.Plugins.Timelines;
-using ManicTime.Common;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 
@@ -66,6 +64,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             get { return GetPropertyValueOrDefault<string[]>(ExchangeCalendarTimelineProperties.SelectedCalendars); }
             set { Properties[ExchangeCalendarTimelineProperties.SelectedCalendars] = value; }
+        }
+
+        public static class Constants
+        {
+            public const string TimelineName = ExchangeCalendarLoaderPluginConstants.TimelineTypeName;
+            public const string TimelineColor = "#39B54A";
         }
 
         public ExchangeCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)

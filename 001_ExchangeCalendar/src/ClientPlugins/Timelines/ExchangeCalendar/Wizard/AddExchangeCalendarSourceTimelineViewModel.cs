@@ -279,8 +279,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				{
 					// A new timeline is only created here in add mode; in edit mode the existing
 					// instance is changed in place.
-					editedTimeline1 = (ExchangeCalendarTimeline)_timelineFactory.Create("ExchangeCalendar", "ExchangeCalendar");
-					editedTimeline1.SourceTypeName = "ExchangeCalendar";
+					editedTimeline1 = (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, "ExchangeCalendar");
+					editedTimeline1.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
 				}
 				else
 					editedTimeline1 = (ExchangeCalendarTimeline)State.EditedTimeline;

@@ -1,0 +1,18 @@
+using System.Windows.Media;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar
+{
+    /// <summary>
+    /// One calendar in the wizard's list, ticked when the timeline shows it.
+    /// </summary>
+    public class Office365CalendarViewModelItem
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+
+        public bool IsChecked { get; set; }
+
+        public Color CalendarColor { get; set; }
+    }
+}
