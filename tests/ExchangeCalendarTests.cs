@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using HostProgram;
 using ManicTime.Office365Calendar;
@@ -31,7 +32,7 @@ public class ExchangeCalendarTests
         return Program.Run(new PartHost("001", Path.Combine(Path.GetTempPath(), "host-content-001-tests")), command);
     }
 
-    static string Data(string file) => Path.Combine(AppContext.BaseDirectory, "data", file);
+    static string Data(string file, [CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source)!, file);
 
     [Fact]
     public void Job1_RegistersTimelineTypeSourceTypeLoaderAndFetcher()
@@ -53,7 +54,7 @@ public class ExchangeCalendarTests
     [Fact]
     public void Job2_DayViewOfSelectedCalendars_GroupedPerCalendar_InAccountTimeZone_Clipped()
     {
-        var lines = Run($"dayview {Data("exchange-timeline.json")} 2026-12-15").Split(Environment.NewLine);
+        var lines = Run($"dayview {Data("ExchangeTimeline.json")} 2026-12-15").Split(Environment.NewLine);
 
         Assert.Equal(
         [
@@ -73,7 +74,7 @@ public class ExchangeCalendarTests
     [Fact]
     public void Job2_DayViewWithoutSelection_ShowsDefaultCalendarsInOneGroup()
     {
-        var output = Run($"dayview {Data("exchange-timeline-default.json")} 2026-12-15");
+        var output = Run($"dayview {Data("ExchangeTimelineDefault.json")} 2026-12-15");
 
         Assert.StartsWith("dayview 2026-12-15: 4 activities", output);
         Assert.Equal(4, output.Split("[Calendar #FF70A6]").Length - 1);
@@ -84,7 +85,7 @@ public class ExchangeCalendarTests
     [Fact]
     public void Job3_FetchOfRange_AscendingEndTime_EachDayItsOwnAllDayItems()
     {
-        var lines = Run($"fetch {Data("exchange-timeline.json")} 2026-12-15 2026-12-16").Split(Environment.NewLine);
+        var lines = Run($"fetch {Data("ExchangeTimeline.json")} 2026-12-15 2026-12-16").Split(Environment.NewLine);
 
         Assert.Equal("fetch 2026-12-15..2026-12-16: 7 activities", lines[0]);
         var ends = lines.Skip(1).Select(l => l.Substring(19, 16)).ToArray();
@@ -98,6 +99,6 @@ public class ExchangeCalendarTests
     public void RefusedToken_IsReportedThroughTheLoadersErrorCallback()
     {
         Assert.Equal("error: HttpRequestException: Response status code does not indicate success: 401 (Unauthorized).",
-            Run($"dayview {Data("exchange-timeline-refused.json")} 2026-12-15"));
+            Run($"dayview {Data("ExchangeTimelineRefused.json")} 2026-12-15"));
     }
 }
