@@ -41,7 +41,7 @@ internal sealed class Pair<T0, T1>
     {
         // Each item's hash is mixed in turn by the same multiplier, so swapping First and Second
         // usually gives a different hash.
-        return ((ConstantProvider.GetInt(2) * ConstantProvider.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(this.first)) * ConstantProvider.GetInt(3)
+        return ((ConstantPool.GetInt(2) * ConstantPool.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(this.first)) * ConstantPool.GetInt(3)
             + global::System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(this.second);
     }
 

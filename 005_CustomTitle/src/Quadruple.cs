@@ -56,10 +56,10 @@ internal sealed class Quadruple<T0, T1, T2, T3>
         // Items are folded in order, multiplying the running hash before adding the next item, so
         // the result depends on item order. Overflow wraps silently in the default unchecked
         // context.
-        return (((((((ConstantProvider.GetInt(5) * ConstantProvider.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(this.first))
-            * ConstantProvider.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(this.second))
-            * ConstantProvider.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T2>.Default.GetHashCode(this.third))
-            * ConstantProvider.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T3>.Default.GetHashCode(this.fourth);
+        return (((((((ConstantPool.GetInt(5) * ConstantPool.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T0>.Default.GetHashCode(this.first))
+            * ConstantPool.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T1>.Default.GetHashCode(this.second))
+            * ConstantPool.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T2>.Default.GetHashCode(this.third))
+            * ConstantPool.GetInt(3)) + global::System.Collections.Generic.EqualityComparer<T3>.Default.GetHashCode(this.fourth);
     }
 
     [global::System.Diagnostics.DebuggerHidden]

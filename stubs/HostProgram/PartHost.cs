@@ -1,6 +1,7 @@
 // Stand-in for the host program: loads a part as the host does (configurators, [Plugin] classes,
 // document retrievers and status providers) and runs the typed commands of Program.cs.
 using System.Reflection;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
@@ -37,6 +38,7 @@ public class PartHost
 
         var services = new ServiceCollection();
         services.AddSingleton(context);
+        services.AddSingleton(new GlobalAppSettings(contentDir));
         services.AddSingleton<ILoggerFactory>(LoggerFactory.Create(_ => { }));
         foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t)))
         {

@@ -1,0 +1,10 @@
+// Stand-in for the host's null-check extensions.
+namespace Finkit.ManicTime.Shared
+{
+    public static class ObjectExtensions
+    {
+        public static bool IsNull<T>(this T? value) where T : class => value is null;
+
+        public static bool IsNotNull<T>(this T? value) where T : class => value is not null;
+    }
+}
