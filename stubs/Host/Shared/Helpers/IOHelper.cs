@@ -1,4 +1,6 @@
 // Stand-in for the host's IOHelper: runs a file action, trying again a few times on an IOException.
+using System.IO;
+
 namespace Finkit.ManicTime.Shared.Helpers
 {
     public static class IOHelper
