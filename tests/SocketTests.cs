@@ -17,16 +17,20 @@ public class SocketTests
 
     private static void Send(params object[] messages)
     {
-        using var socket = new WebSocket("ws://127.0.0.1:4649/");
-        socket.Connect();
-        foreach (var message in messages)
-            socket.Send(JsonConvert.SerializeObject(message));
-        // The last message is a marker; once it is answered every earlier one has arrived.
+        // The served websocket library can drop a connection whose messages come in the same instant
+        // as it opens, so the client waits a moment and sends again until its marker is answered.
         var marker = new Random().Next(100000, 200000);
-        socket.Send(JsonConvert.SerializeObject(new { ProcessId = marker, Url = "https://marker.test/", IsPrivate = false }));
-        var waited = System.Diagnostics.Stopwatch.StartNew();
-        while (Ask($"status x {marker} - 0") != "status: Undefined" && waited.Elapsed < TimeSpan.FromSeconds(10))
-            Thread.Sleep(20);
+        for (var attempt = 0; attempt < 5 && Ask($"status x {marker} - 0") != "status: Undefined"; attempt++)
+        {
+            using var socket = new WebSocket("ws://127.0.0.1:4649/");
+            socket.Connect();
+            Thread.Sleep(200);
+            foreach (var message in messages.Append(new { ProcessId = marker, Url = "https://marker.test/", IsPrivate = false }))
+                socket.Send(JsonConvert.SerializeObject(message));
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (Ask($"status x {marker} - 0") != "status: Undefined" && waited.Elapsed < TimeSpan.FromSeconds(2))
+                Thread.Sleep(20);
+        }
     }
 
     private static string Ask(string command) => Program.Run(Host, command);
