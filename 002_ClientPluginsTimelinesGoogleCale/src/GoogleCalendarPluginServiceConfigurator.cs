@@ -1,3 +1,5 @@
+using System.Text;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
@@ -17,5 +19,9 @@ public class GoogleCalendarPluginServiceConfigurator(PluginContext pluginContext
         services.AddSingleton<GoogleCalendarDayViewLoader>();
         services.AddSingleton<GoogleCalendarImporter>();
         services.AddSingleton<GoogleCalendarActivityFetcher>();
+        // Transient, so each run of the add-timeline wizard gets a fresh view model.
+        services.AddTransient<AddGoogleCalendarTimelineViewModel>();
     }
+
+    public static string Base64Decode(string base64) => Encoding.UTF8.GetString(Convert.FromBase64String(base64));
 }

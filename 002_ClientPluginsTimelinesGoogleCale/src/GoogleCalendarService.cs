@@ -17,6 +17,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar;
 
 public class GoogleCalendarService
 {
+    /// <summary>The registered timeline type, which is also the timeline's source type.</summary>
+    public const string TimelineSourceTypeName = GoogleCalendarPlugin.TimelineTypeName;
+    public const string TimelinePath = "GoogleCalendar";
+
     private readonly FileDataStore dataStore;
     private readonly string clientSecret;
     private readonly string clientId;
