@@ -1,6 +1,6 @@
 // Stand-in for the calendar API server: `GoogleCalendarServer <port> [data file]` serves, under
 // http://127.0.0.1:<port>/calendar/v3/, the calendar list, one calendar's entry, the colours and a calendar's
-// events that overlap the asked timeMin-timeMax, all from the data file (default calendar-data.json beside it).
+// events that overlap the asked timeMin-timeMax, all from the data file (default google-calendar-data.json beside it).
 // A request without "Authorization: Bearer <the data file's token>" gets 401.
 using System.Net;
 using System.Text;
@@ -13,7 +13,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        using var listener = Start(int.Parse(args[0]), args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "calendar-data.json"));
+        using var listener = Start(int.Parse(args[0]), args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "google-calendar-data.json"));
         Console.WriteLine($"serving http://127.0.0.1:{args[0]}/calendar/v3/ (Ctrl+C stops)");
         Thread.Sleep(Timeout.Infinite);
     }
