@@ -4,6 +4,7 @@ using System.Linq;
 using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Folders;
 using Finkit.ManicTime.Plugins.Groups;
