@@ -42,7 +42,7 @@ public class GoogleCalendarTests
     }
 
     private static string Data(string name, [CallerFilePath] string source = "") =>
-        Path.Combine(Path.GetDirectoryName(source)!, "data", name);
+        Path.Combine(Path.GetDirectoryName(source)!, name);
 
     private static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
 
@@ -77,7 +77,7 @@ public class GoogleCalendarTests
                 "2026-12-14 00:00 - 2026-12-14 23:59  [Work #7BD148]  Release day  (all-day/inactive)",
                 "2026-12-14 23:00 - 2026-12-14 23:59  [Work #7BD148]  Night deploy",
                 "2026-12-14 18:00 - 2026-12-14 19:00  [Home #FA573C]  Gym"),
-            Program.Run(host, $"dayview {Data("google-timeline.json")} 2026-12-14"));
+            Program.Run(host, $"dayview {Data("GoogleTimeline.json")} 2026-12-14"));
     }
 
     [Fact]
@@ -95,15 +95,15 @@ public class GoogleCalendarTests
                 "2026-12-14 18:00 - 2026-12-14 19:00  [Home #FA573C]  Gym",
                 "2026-12-14 10:00 - 2026-12-14 11:00  [Work #7BD148]  Planning (Room 2)",
                 "2026-12-13 15:00 - 2026-12-13 16:00  [Work #7BD148]  Review"),
-            Program.Run(host, $"fetch {Data("google-timeline.json")} 2026-12-13 2026-12-15"));
+            Program.Run(host, $"fetch {Data("GoogleTimeline.json")} 2026-12-13 2026-12-15"));
     }
 
     [Fact]
     public void A_timeline_whose_token_the_server_refuses_is_reported_failed_alone()
     {
         var host = new PartHost("002", ContentDir);
-        var work = CalendarCommands.ReadTimeline(host, Data("google-timeline.json"));
-        var refused = CalendarCommands.ReadTimeline(host, Data("google-timeline-refused.json"));
+        var work = CalendarCommands.ReadTimeline(host, Data("GoogleTimeline.json"));
+        var refused = CalendarCommands.ReadTimeline(host, Data("GoogleTimelineRefused.json"));
         var reports = new ConcurrentDictionary<Timeline, (DayViewLoadResult Result, Exception Error)>();
         var done = new CountdownEvent(2);
 
@@ -122,6 +122,6 @@ public class GoogleCalendarTests
         Assert.Equal(4, reports[work].Result.Activities.Length);
         Assert.Null(reports[refused].Result);
         Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<GoogleApiException>(reports[refused].Error.GetBaseException()).HttpStatusCode);
-        Assert.StartsWith("error: GoogleApiException:", Program.Run(host, $"dayview {Data("google-timeline-refused.json")} 2026-12-14"));
+        Assert.StartsWith("error: GoogleApiException:", Program.Run(host, $"dayview {Data("GoogleTimelineRefused.json")} 2026-12-14"));
     }
 }
