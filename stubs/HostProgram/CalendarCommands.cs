@@ -28,7 +28,7 @@ public static class CalendarCommands
             timeline.TimelineKey = key.GetString();
         if (root.TryGetProperty("properties", out var properties))
             foreach (var property in properties.EnumerateObject())
-                timeline.Properties[property.Name] = property.Value.Clone();
+                timeline.Properties[property.Name] = property.Value.ValueKind == JsonValueKind.String ? property.Value.GetString()! : property.Value.Clone();
         if (root.TryGetProperty("appSettings", out var settings))
             foreach (var setting in settings.EnumerateObject())
                 host.Services.GetRequiredService<GlobalAppSettings>().Set(setting.Name, setting.Value.Clone());

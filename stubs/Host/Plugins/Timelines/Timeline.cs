@@ -17,7 +17,7 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
         public TimelineType TimelineType { get; }
 
-        /// <summary>The stored settings; a value read from a settings file is a JsonElement until asked for as a type.</summary>
+        /// <summary>The stored settings; a non-string value read from a settings file is a JsonElement until asked for as a type.</summary>
         public IDictionary<string, object> Properties { get; } = new ConcurrentDictionary<string, object>();
 
         public string DisplayName
