@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -80,6 +81,27 @@ public class ExchangeCalendarTests
         Assert.Equal(4, output.Split("[Calendar #FF70A6]").Length - 1);
         Assert.DoesNotContain("Dentist", output);
         Assert.DoesNotContain("birthday", output);
+    }
+
+    [Fact]
+    public void Job2_DayViewIsTheSameUnderCulturesWithOtherTimeSeparatorsAndCalendars()
+    {
+        var command = $"dayview {Data("ExchangeTimeline.json")} 2026-12-15";
+        var saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var invariant = Run(command);
+            foreach (var culture in new[] { "fi-FI", "th-TH" })
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
+                Assert.Equal(invariant, Run(command));
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = saved;
+        }
     }
 
     [Fact]

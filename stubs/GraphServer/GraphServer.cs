@@ -2,6 +2,7 @@
 // a calendar's items for a range (calendarView) and the mailbox time zone, served from a JSON data
 // file on 127.0.0.1. A request without the data file's bearer token gets 401.
 //   GraphServer <port> [data file]
+using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -79,8 +80,8 @@ public static class GraphServer
     /// </summary>
     static JsonNode CalendarView(HttpListenerRequest request, JsonNode calendar)
     {
-        var from = DateTime.Parse(request.QueryString["startDateTime"]!);
-        var to = DateTime.Parse(request.QueryString["endDateTime"]!);
+        var from = DateTime.Parse(request.QueryString["startDateTime"]!, CultureInfo.InvariantCulture);
+        var to = DateTime.Parse(request.QueryString["endDateTime"]!, CultureInfo.InvariantCulture);
         var skip = int.Parse(request.QueryString["$skip"] ?? "0");
         var events = calendar["events"]!.AsArray()
             .Where(e => DateTime.Parse((string)e!["start"]!["dateTime"]!) < to && DateTime.Parse((string)e["end"]!["dateTime"]!) > from)

@@ -78,7 +78,7 @@ public static class CalendarCommands
     }
 
     private static string Print(string title, Activity[] activities) =>
-        string.Join(Environment.NewLine, activities.Select(a =>
-                $"{a.StartTime:yyyy-MM-dd HH:mm} - {a.EndTime:yyyy-MM-dd HH:mm}  [{a.Group?.DisplayName} #{a.Group?.Color & 0xFFFFFF:X6}]  {a.DisplayName}{(a.IsActive ? "" : "  (all-day/inactive)")}")
+        string.Join(Environment.NewLine, activities.Select(a => FormattableString.Invariant(
+                $"{a.StartTime:yyyy-MM-dd HH:mm} - {a.EndTime:yyyy-MM-dd HH:mm}  [{a.Group?.DisplayName} #{a.Group?.Color & 0xFFFFFF:X6}]  {a.DisplayName}{(a.IsActive ? "" : "  (all-day/inactive)")}"))
             .Prepend($"{title}: {activities.Length} activities"));
 }

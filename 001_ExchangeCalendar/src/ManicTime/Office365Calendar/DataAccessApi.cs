@@ -43,8 +43,8 @@ namespace ManicTime.Office365Calendar
         /// </summary>
         public IAsyncEnumerable<CalendarItem> GetCalendarItemsForCalendar(string accessToken, string calendarId, DateTime from, DateTime to)
         {
-            return GetPages<CalendarItem>(accessToken,
-                $"me/calendars/{Uri.EscapeDataString(calendarId)}/calendarView?startDateTime={from:yyyy-MM-ddTHH:mm:ss}&endDateTime={to:yyyy-MM-ddTHH:mm:ss}");
+            return GetPages<CalendarItem>(accessToken, FormattableString.Invariant(
+                $"me/calendars/{Uri.EscapeDataString(calendarId)}/calendarView?startDateTime={from:yyyy-MM-ddTHH:mm:ss}&endDateTime={to:yyyy-MM-ddTHH:mm:ss}"));
         }
 
         public Task<Office365TimeZone> GetCalendarTimeZoneSetting(string accessToken)
