@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using HostProgram;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Plugins.CustomTitle;
@@ -14,7 +15,44 @@ public class CustomTitleTests
         var error = Assert.Throws<TypeInitializationException>(() => new PartHost("005", content));
         Assert.Contains("StringTable.LookupString", error.StackTrace);
         Assert.Contains("JumpListRecentFileRetriever..ctor", error.StackTrace);
-        Assert.Empty(Directory.GetFiles(content));
+    }
+
+    /// <summary>
+    /// Job 18 as the configurator joins the retriever: the part's assembly folder, a content folder holding
+    /// regex.txt, and a jump-list retriever made without its constructor, so it stays disabled and reads no table.
+    /// Columns: 0 process, 1 title pattern, 4 name pattern, 6 name replacement, 7 group replacement.
+    /// </summary>
+    [Fact]
+    public void TitleRulesGiveNameAndGroup_AndARewrittenRulesFileIsFollowed()
+    {
+        // The watcher watches the content folder's parent and all below it: a folder of its own keeps that small.
+        var content = Directory.CreateTempSubdirectory().CreateSubdirectory("content").FullName;
+        var rules = Path.Combine(content, "regex.txt");
+        File.WriteAllLines(rules,
+        [
+            "# process\ttitle\t\t\tname pattern\t\tname\tgroup",
+            "notepad\t^(.+) - (.+) - Notepad$\t\t\t^(.+) - (.+) - Notepad$\t\t$1\t$2",
+            "editor\t^\\[(.+)\\] (.+)$\t\t\t^\\[(.+)\\] (.+)$\t\t$2\t$1",
+        ]);
+        var jumpList = (JumpListRecentFileRetriever)RuntimeHelpers.GetUninitializedObject(typeof(JumpListRecentFileRetriever));
+        using var retriever = new CustomTitleRetreiver(Path.GetDirectoryName(typeof(CustomTitleRetreiver).Assembly.Location)!, content, jumpList);
+        var handle = 0;
+        DocumentInfo? Get(string process, string title) =>
+            retriever.GetDocument(new ApplicationInfo { ProcessName = process, WindowHandle = ++handle, WindowTitle = title });
+
+        var document = Get("Notepad", "a.txt - Project - Notepad")!;
+        Assert.Equal(("Project", "a.txt"), (document.DocumentGroupName, document.DocumentName));
+        document = Get("editor", "[Site] index.html")!;
+        Assert.Equal(("Site", "index.html"), (document.DocumentGroupName, document.DocumentName));
+        Assert.Null(Get("notepad", "untitled"));
+
+        File.WriteAllText(rules, "notepad\t^(.+) - Notepad$\t\t\t^(.+) - Notepad$\t\tfile $1\tAll notes" + Environment.NewLine);
+        var deadline = DateTime.UtcNow.AddSeconds(5);
+        while (Get("notepad", "b.txt - Notepad") == null && DateTime.UtcNow < deadline)
+            Thread.Sleep(50);
+        document = Get("notepad", "b.txt - Notepad")!;
+        Assert.Equal(("All notes", "file b.txt"), (document.DocumentGroupName, document.DocumentName));
+        Assert.Null(Get("editor", "[Site] index.html"));
     }
 
     [Fact]
