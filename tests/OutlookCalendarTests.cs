@@ -1,12 +1,15 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using ClientPlugins.Timelines.OutlookCalendar;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
 using HostProgram;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -96,10 +99,29 @@ public class OutlookCalendarTests
     }
 
     [Fact]
-    public void FetchAndFolderListReportTheirErrors()
+    public void FetchReportsItsError()
     {
         Assert.Equal("error: ArgumentNullException: Value cannot be null. (Parameter 'type')", Program.Run(Host, $"fetch {Settings()} 2026-12-14 2026-12-15"));
-        Assert.Equal("Unable to find Outlook. Is Outlook really installed?",
-            Assert.Throws<InvalidOperationException>(() => OutlookCalendarImporter.GetAllCalendarFolders()).Message);
+    }
+
+    [Fact]
+    public void WizardReportsMissingOutlook_AndSavesTheTickedFoldersAsTheNewTimeline()
+    {
+        var create = Host.Services.GetRequiredService<SourceTypeRegistry>().AddTimelineViewModelFactories[OutlookCalendarPlugin.SourceTypeName];
+        var wizard = (AddOutlookCalendarSourceTimelineViewModel)create();
+        wizard.State = new TimelineEditorWizardState();
+
+        wizard.OnViewLoaded(false);
+        Assert.Equal("Unable to find Outlook. Is Outlook really installed?", Assert.IsType<InvalidOperationException>(wizard.Error).Message);
+
+        wizard.CalendarFolders = [new() { Name = "Calendar", Id = "a" }, new() { Name = "Team", Id = "b", IsChecked = true }];
+        wizard.UseCategories = false;
+        Assert.True(wizard.CanMoveToNextPage().Result);
+
+        var timeline = Assert.IsType<OutlookCalendarTimeline>(Assert.Single(wizard.State.AddedTimelines));
+        Assert.Equal(OutlookCalendarPlugin.SourceTypeName, timeline.SourceTypeName);
+        var calendar = Assert.Single(timeline.OutlookCalendars);
+        Assert.Equal(("Team", "b", RandomColorGenerator.GetRandomColor("Team")), (calendar.Name, calendar.OutlookCalendarId, calendar.Color));
+        Assert.False(timeline.UseCategories);
     }
 }

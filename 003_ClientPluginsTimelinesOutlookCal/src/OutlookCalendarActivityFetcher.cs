@@ -61,5 +61,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     {
         public string Name { get; set; }
         public string Id { get; set; }
+        /// <summary>Whether the add / edit wizard has the folder ticked.</summary>
+        public bool IsChecked { get; set; }
     }
 }

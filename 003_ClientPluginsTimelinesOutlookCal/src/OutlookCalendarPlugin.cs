@@ -5,6 +5,7 @@ using Finkit.ManicTime.Client.Plugins;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -24,6 +25,7 @@ public class OutlookCalendarPlugin
     /// <summary>
     /// Registers the timeline type, its factories, the activity fetcher, the source type and the day
     /// view loader with the host.
+    /// Also registers the add / edit wizard page of the source type.
     /// </summary>
     public OutlookCalendarPlugin(
         ITranslator translator,
@@ -31,7 +33,8 @@ public class OutlookCalendarPlugin
         ISourceTypeRegistry sourceTypeRegistry,
         PluginContext pluginContext,
         OutlookCalendarDayViewLoader loader,
-        OutlookCalendarActivityFetcher activityFetcher)
+        OutlookCalendarActivityFetcher activityFetcher,
+        Func<AddOutlookCalendarSourceTimelineViewModel> createAddOutlookCalendarSourceTimelineViewModel)
     {
         var timelineType = new TimelineType(
             pluginContext.Spec,
@@ -59,12 +62,14 @@ public class OutlookCalendarPlugin
             1));
 
         sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
+        sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, createAddOutlookCalendarSourceTimelineViewModel);
     }
 }
 
 /// <summary>
 /// Registers the loader and fetcher as singletons, so one instance is shared for the app's
 /// lifetime.
+/// The wizard page is transient: each wizard gets a new one.
 /// </summary>
 public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
 {
@@ -72,6 +77,7 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
     {
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
     }
 }
 
