@@ -105,7 +105,7 @@ public class OutlookCalendarTests
     }
 
     [Fact]
-    public void WizardReportsMissingOutlook_AndSavesTheTickedFoldersAsTheNewTimeline()
+    public async Task WizardReportsMissingOutlook_AndSavesTheTickedFoldersAsTheNewTimeline()
     {
         var create = Host.Services.GetRequiredService<SourceTypeRegistry>().AddTimelineViewModelFactories[OutlookCalendarPlugin.SourceTypeName];
         var wizard = (AddOutlookCalendarSourceTimelineViewModel)create();
@@ -116,7 +116,7 @@ public class OutlookCalendarTests
 
         wizard.CalendarFolders = [new() { Name = "Calendar", Id = "a" }, new() { Name = "Team", Id = "b", IsChecked = true }];
         wizard.UseCategories = false;
-        Assert.True(wizard.CanMoveToNextPage().Result);
+        Assert.True(await wizard.CanMoveToNextPage());
 
         var timeline = Assert.IsType<OutlookCalendarTimeline>(Assert.Single(wizard.State.AddedTimelines));
         Assert.Equal(OutlookCalendarPlugin.SourceTypeName, timeline.SourceTypeName);
