@@ -130,9 +130,10 @@ public static class OutlookCalendarImporter
                 object? item = Invoke(restrictedItems, "GetFirst", BindingFlags.InvokeMethod, null);
                 while (item != null)
                 {
-                    // Unshifted values are read so the range checks compare against raw from/to.
-                    var start = (DateTime)Invoke(item, "StartUnShifted", BindingFlags.GetProperty, null);
-                    var end = (DateTime)Invoke(item, "EndUnShifted", BindingFlags.GetProperty, null);
+                    // Start and End are the item's local times, which the range checks compare with
+                    // from/to.
+                    var start = (DateTime)Invoke(item, "Start", BindingFlags.GetProperty, null);
+                    var end = (DateTime)Invoke(item, "End", BindingFlags.GetProperty, null);
                     var allDayEvent = (bool)Invoke(item, "AllDayEvent", BindingFlags.GetProperty, null);
 
                     //Because of errors with all day events, this check is for ensure add all day events
@@ -214,6 +215,7 @@ public static class OutlookCalendarImporter
                     item = Invoke(restrictedItems, "GetNext", BindingFlags.InvokeMethod, null);
                 }
 
+                Marshal.ReleaseComObject(restrictedItems);
                 Marshal.ReleaseComObject(items);
                 Marshal.ReleaseComObject(folder);
             }
