@@ -93,8 +93,8 @@ namespace Plugins.Brave
             if (Regex.IsMatch(restOfElementName, Brave70RussianClientRegEx))
             {
                 char firstCharacter = restOfElementName[0];
-                // Busy when the leading character is neither of the two known marker characters.
-                return !firstCharacter.IsAnyOf([UnicodeBusyCharacter, UnicodeNotBusyCharacter]);
+                // Busy when the leading character is the busy marker, not the not-busy one.
+                return firstCharacter == UnicodeBusyCharacter;
             }
 
             return false;
