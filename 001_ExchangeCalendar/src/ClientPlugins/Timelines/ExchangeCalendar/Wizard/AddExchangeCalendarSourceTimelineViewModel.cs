@@ -391,6 +391,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				_cancellationTokenSource.Cancel();
 				_cancellationTokenSource.Dispose();
+				_cancellationTokenSource = null;
 			}
 			else
 			{
