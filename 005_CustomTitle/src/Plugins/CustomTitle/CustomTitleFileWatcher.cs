@@ -131,14 +131,19 @@ public class CustomTitleFileWatcher
 
     private void OnFileEvent(object? sender, FileSystemEventArgs e)
 	{
+		bool changed;
 		lock (this.lockObject)
 		{
 			// The null check drops events that arrive after Stop; matching ignores case, as
 			// Windows paths do.
-			if (this.fileWatcher != null && string.Compare(e.FullPath, this.filePath, StringComparison.OrdinalIgnoreCase) == 0)
-			{
-				this.RaiseChanged();
-			}
+			changed = this.fileWatcher != null && string.Compare(e.FullPath, this.filePath, StringComparison.OrdinalIgnoreCase) == 0;
+		}
+
+		// Raised outside the lock: a handler that takes its own lock must not wait here while
+		// another thread holds that lock and calls Stop.
+		if (changed)
+		{
+			this.RaiseChanged();
 		}
 	}
 
