@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using ClientPlugins.Timelines.GoogleCalendar;
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -123,5 +124,23 @@ public class GoogleCalendarTests
         Assert.Null(reports[refused].Result);
         Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<GoogleApiException>(reports[refused].Error.GetBaseException()).HttpStatusCode);
         Assert.StartsWith("error: GoogleApiException:", Program.Run(host, $"dayview {Data("GoogleTimelineRefused.json")} 2026-12-14"));
+    }
+
+    /// <summary>
+    /// Job 10, editing a timeline whose calendars cannot be listed: the page shows the error instead of losing it.
+    /// </summary>
+    [Fact]
+    public void Job10_wizard_shows_the_error_when_an_edited_timelines_calendars_cannot_be_listed()
+    {
+        var host = new PartHost("002", ContentDir);
+        var wizard = (AddGoogleCalendarTimelineViewModel)host.Services.GetRequiredService<SourceTypeRegistry>().AddTimelineViewModelFactories[Type]();
+        wizard.State = new TimelineEditorWizardState { EditedTimeline = CalendarCommands.ReadTimeline(host, Data("GoogleTimelineRefused.json")) };
+
+        wizard.OnViewLoaded(false);
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (wizard.Error == null && DateTime.UtcNow < deadline)
+            Thread.Sleep(50);
+        Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<GoogleApiException>(wizard.Error).HttpStatusCode);
+        Assert.False(wizard.ConnectionSuccessful);
     }
 }

@@ -158,8 +158,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         }
 
         /// <summary>
-        /// async void because this overrides a synchronous hook; exceptions from LoadCalendarList
-        /// here are not caught locally.
+        /// async void because this overrides a synchronous hook, so a failure of LoadCalendarList
+        /// is caught here and becomes the Error shown to the user.
         /// </summary>
         public override async void OnViewLoaded(bool isReloaded)
         {
@@ -172,7 +172,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                     ? Translation.Current[Resources.Wizard_NewTimeline_DefaultName]
                     : State.EditedTimeline.DisplayName;
 
-                await LoadCalendarList();
+                try
+                {
+                    await LoadCalendarList();
+                }
+                catch (Exception e)
+                {
+                    Error = e;
+                }
             }
 
             // Authorization is only offered for a new timeline; an edited timeline reuses the
@@ -196,6 +203,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 cancellationTokenSource = new CancellationTokenSource();
 
                 await AuthorizeInternal();
+                // A retry that succeeds clears the error of the attempt before it.
+                Error = null;
             }
             catch (OperationCanceledException) { }
             catch (Exception e)
@@ -210,11 +219,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 cancellationTokenSource = null;
             }
 
-            // Runs even after a failed or cancelled authorization; any failure becomes the Error
-            // shown to the user.
+            // Runs only once authorization gave a credential: without one, loading the list would
+            // ask for consent again. Any failure becomes the Error shown to the user.
             try
             {
-                await LoadCalendarList();
+                if (credential != null)
+                    await LoadCalendarList();
             }
             catch (Exception e)
             {
@@ -276,6 +286,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 cancellationTokenSource.Cancel();
                 cancellationTokenSource.Dispose();
+                cancellationTokenSource = null;
                 OnCloseRequested(MessageButtons.Cancel);
             }
         }
@@ -310,7 +321,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             // Always reset to five minutes, overwriting any interval an edited timeline had.
             timeline.UpdateInterval = TimeSpan.FromMinutes(5);
 
-            var calendars = CalendarList.Where(u => u.IsChecked).ToArray();
+            // No list was loaded when loading failed; that counts as no calendar checked.
+            var calendars = CalendarList?.Where(u => u.IsChecked).ToArray() ?? [];
 
             // At least one calendar must be checked; the error is displayed and the page stays
             // open.
