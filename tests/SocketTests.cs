@@ -49,7 +49,7 @@ public class SocketTests
         // Without a known process id the process name is mapped to the name the extension reports.
         Assert.Equal("document: group=example.org name=https://example.org/page type=Website", Ask("document firefox 99 - 0"));
         Assert.Equal("document: group=example.org name=https://example.org/page type=Website", Ask("document chrome - - 0"));
-        Assert.Equal("document: group=report.pdf name=/docs/report.pdf type=File", Ask("document other 4343 - 0"));
+        Assert.Equal("document: group=/docs name=/docs/report.pdf type=File", Ask("document other 4343 - 0"));
         Assert.Equal("document: group=Grouped name=Named type=Website", Ask("document other 4444 - 0"));
         Assert.Equal("document: none", Ask("document other 4545 - 0"));
         Assert.Equal("document: none", Ask("document notepad 1 - 0"));
