@@ -13,8 +13,6 @@ namespace Plugins.Brave
 
         private const char UnicodeBusyCharacter = '\u25CF';
 
-        private const char UnicodeNotBusyCharacter = '\u25CB';
-
         /// <summary>The name of the button that shows a tab group.</summary>
         private const string BraveTabGroupIconName = "Tab group";
     }

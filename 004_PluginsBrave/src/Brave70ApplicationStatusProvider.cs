@@ -93,7 +93,7 @@ namespace Plugins.Brave
             if (Regex.IsMatch(restOfElementName, Brave70RussianClientRegEx))
             {
                 char firstCharacter = restOfElementName[0];
-                // Busy when the leading character is the busy marker, not the not-busy one.
+                // Busy when the leading character is the busy marker.
                 return firstCharacter == UnicodeBusyCharacter;
             }
 
