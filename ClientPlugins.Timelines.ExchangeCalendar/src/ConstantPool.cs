@@ -30,7 +30,7 @@ internal class ConstantPool {
     /// when reading fails.
     /// </summary>
     public static Array LoadArray(byte[] data) {
-        System.IO.Stream stream = ResourceStreams.oh(new System.IO.MemoryStream(data));
+        System.IO.Stream stream = ResourceStreams.Open(new System.IO.MemoryStream(data));
         try {
             return ConstantPool.ConstantTable.ReadArray(stream);
         } finally {
@@ -80,7 +80,7 @@ internal class ConstantPool {
         }
 
         private ConstantTable() {
-            System.IO.Stream stream = ResourceStreams.oh(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
+            System.IO.Stream stream = ResourceStreams.Open(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName()));
             ReadArrays(stream);
         }
 

@@ -4,5 +4,5 @@
 /// </summary>
 internal static class ResourceStreams
 {
-    public static System.IO.Stream oh(System.IO.Stream stream) => stream;
+    public static System.IO.Stream Open(System.IO.Stream stream) => stream;
 }

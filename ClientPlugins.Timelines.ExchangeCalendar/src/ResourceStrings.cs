@@ -31,7 +31,7 @@ internal sealed class ResourceStrings {
         /// </summary>
         private StringTable() {
             System.IO.Stream stream =
-                ResourceStreams.oh(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(decode(~unchecked(-(1)) >> 7)));
+                ResourceStreams.Open(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(decode(~unchecked(-(1)) >> 7)));
 
             long length = stream.Length;
             System.IO.BinaryReader reader = new System.IO.BinaryReader(stream);

@@ -30,7 +30,7 @@ internal sealed class StringTable {
         }
 
         private StringStore() {
-            Stream stream = ResourceStreams.oh(Assembly.GetExecutingAssembly().GetManifestResourceStream(_decoder(0)));
+            Stream stream = ResourceStreams.Open(Assembly.GetExecutingAssembly().GetManifestResourceStream(_decoder(0)));
             _values = new Dictionary<int, string>();
             long length = stream.Length;
             BinaryReader binaryReader = new BinaryReader(stream);

@@ -17,20 +17,20 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
 {
     private readonly ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Credentials _credentials;
-    private readonly Office365CalendarService _office365CalenderService;
+    private readonly Office365CalendarService _office365CalendarService;
     private readonly IPE _iIpe;
     private readonly GlobalAppSettings _globalAppSettings;
 
     public ExchangeCalendarActivityFetcher(
         ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials,
-        Office365CalendarService office365CalenderService,
+        Office365CalendarService office365CalendarService,
         IPE iIpe,
         GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
-        _office365CalenderService = office365CalenderService;
+        _office365CalendarService = office365CalendarService;
         _iIpe = iIpe;
         _globalAppSettings = globalAppSettings;
     }
@@ -42,8 +42,8 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
     public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
         DefaultNodeBehavior defaultNodeBehavior)
     {
-        Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
-        Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
+        Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
+        Func<Activity> getNewActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
 
         var exchangeTimeline = (ExchangeCalendarTimeline)timeline;
         if (exchangeTimeline.AccessToken != null)
@@ -53,9 +53,9 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
         var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
         var activities = new List<Activity>();
         for (var date = startDate; date <= endDate; date++)
-            activities.AddRange(ExchangeCalendarImporter.GetEvents(exchangeTimeline, groupSelector, activitySelector,
+            activities.AddRange(ExchangeCalendarImporter.GetEvents(exchangeTimeline, getNewGroup, getNewActivity,
                 date.AsStartDateTime(dayStartShift), date.AsEndDateTime(dayStartShift),
-                _office365CalenderService, _iIpe.Decrypt, dayStartShift));
+                _office365CalendarService, _iIpe.Decrypt, dayStartShift));
 
         // Activities are yielded in ascending end time no matter what order the calendar service
         // returns them in, and ties keep the service's order.

@@ -17,20 +17,20 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
 {
     private readonly ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Credentials _credentials;
-    private readonly Office365CalendarService _office365CalenderService;
+    private readonly Office365CalendarService _office365CalendarService;
     private readonly IPE _iIpe;
     private readonly GlobalAppSettings _globalAppSettings;
 
     public ExchangeCalendarDayViewLoader(
         ITimelineEntityFactory timelineEntityFactory,
         Office365Credentials credentials,
-        Office365CalendarService office365CalenderService, 
+        Office365CalendarService office365CalendarService, 
         IPE iIpe, 
         GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
-        _office365CalenderService = office365CalenderService;
+        _office365CalendarService = office365CalendarService;
         _iIpe = iIpe;
         _globalAppSettings = globalAppSettings;
     }
@@ -50,8 +50,8 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
             {
                 try
                 {
-                    Func<Finkit.ManicTime.Plugins.Groups.Group> groupSelector = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
-                    Func<Activity> activitySelector = () => _timelineEntityFactory.Create<Activity>(timeline);
+                    Func<Finkit.ManicTime.Plugins.Groups.Group> getNewGroup = () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline);
+                    Func<Activity> getNewActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
 
                     // A saved token is taken into the shared credentials, so a timeline whose token
                     // is still valid loads without a sign-in.
@@ -59,8 +59,8 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
                     if (exchangeTimeline.AccessToken != null)
                         _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeTimeline);
 
-                    var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline, groupSelector, activitySelector,
-                        fromLocalTime, toLocalTime, _office365CalenderService, _iIpe.Decrypt,
+                    var activities = ExchangeCalendarImporter.GetEvents(exchangeTimeline, getNewGroup, getNewActivity,
+                        fromLocalTime, toLocalTime, _office365CalendarService, _iIpe.Decrypt,
                         _globalAppSettings.GetSnapshot().GetDayStartShift());
 
                     var visibleActivities = activities.ToArray();

@@ -24,7 +24,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Activity> getNewActivity,
             DateTime from,
             DateTime to,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
             Func<string, string> decryptPassword,
             TimeSpan dayStartShift)
         {
@@ -43,8 +43,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             {
                 // Blocks on the async calls, so this method occupies the calling thread until both
                 // cloud requests finish.
-                var calendarWithItems = office365CalenderService.GetSelectedCalendarsWithItems(from.AddDays(-1), to.AddDays(1), timeline).ToArrayAsync().Result;
-                var timezone = office365CalenderService.GetTimezoneSetting(timeline).Result;
+                var calendarWithItems = office365CalendarService.GetSelectedCalendarsWithItems(from.AddDays(-1), to.AddDays(1), timeline).ToArrayAsync().Result;
+                var timezone = office365CalendarService.GetTimezoneSetting(timeline).Result;
 
                 return GetActivities(
                     getNewActivity,

@@ -145,12 +145,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			}
 		}
 
-		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService)
+		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalendarService)
 		{
 			_timelineFactory = timelineFactory;
 			_office365Credentials = credentials;
 			_office365Authentication = authentication;
-			_office365CalendarService = office365CalenderService;
+			_office365CalendarService = office365CalendarService;
 			Name = Translation.Current["AddExchangeTimeline.Name"];
 			Title = Translation.Current["AddExchangeTimeline.Name"];
 			UpdateInterval = "300";
@@ -223,7 +223,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				CalendarListVisible = false;
 				// Runs on the dispatcher so the test button is enabled again from the UI thread;
 				// the bool return only fits the Func<bool> form of Invoke.
-				Application.Current.Dispatcher.Invoke(new Func<bool>(AddExchangeCalendarSourceTimelineViewModel_CanAddTimeline));
+				Application.Current.Dispatcher.Invoke(new Func<bool>(EnableTestConnectionCommand));
 			}
 			finally
 			{
@@ -251,10 +251,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
 		private bool CanMoveCore()
 		{
-			int interval;
 			// Empty or non-numeric input falls back to 300 seconds before saving, because
 			// SaveTimeline uses int.Parse.
-			if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out interval))
+			if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
 				UpdateInterval = "300";
 
 			if (SaveTimeline())
@@ -274,35 +273,34 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		{
 			try
 			{
-				ExchangeCalendarTimeline editedTimeline1;
+				ExchangeCalendarTimeline timeline;
 				if (State.EditedTimeline == null)
 				{
 					// A new timeline is only created here in add mode; in edit mode the existing
 					// instance is changed in place.
-					editedTimeline1 = (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, "ExchangeCalendar");
-					editedTimeline1.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+					timeline = (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, "ExchangeCalendar");
+					timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
 				}
 				else
-					editedTimeline1 = (ExchangeCalendarTimeline)State.EditedTimeline;
+					timeline = (ExchangeCalendarTimeline)State.EditedTimeline;
 
-				editedTimeline1.DisplayName = !string.IsNullOrEmpty(Title)
+				timeline.DisplayName = !string.IsNullOrEmpty(Title)
 					? Title
 					: Translation.Current["AddTimeline.Name"];
-				editedTimeline1.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 300 : int.Parse(UpdateInterval));
+				timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? 300 : int.Parse(UpdateInterval));
 
-				editedTimeline1.Color = GetTimelineColor();
+				timeline.Color = GetTimelineColor();
 				// The cast assumes Properties is a ConcurrentDictionary; otherwise the cast throws
 				// and the save fails through the catch below.
-				object removedValue;
-				((ConcurrentDictionary<string, object>)editedTimeline1.Properties).TryRemove(TimelineProperty.OutlookPrimaryUserId, out removedValue);
-				((ConcurrentDictionary<string, object>)editedTimeline1.Properties).TryRemove(TimelineProperty.OutlookPrimaryAccount, out removedValue);
-				editedTimeline1.AccessToken = _office365Credentials.AccessToken;
-				editedTimeline1.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_office365Credentials.ValidUntil);
-				editedTimeline1.SerializedTokenCacheFormat = _office365Credentials.SerializedTokenCacheFormat;
+				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(TimelineProperty.OutlookPrimaryUserId, out _);
+				((ConcurrentDictionary<string, object>)timeline.Properties).TryRemove(TimelineProperty.OutlookPrimaryAccount, out _);
+				timeline.AccessToken = _office365Credentials.AccessToken;
+				timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_office365Credentials.ValidUntil);
+				timeline.SerializedTokenCacheFormat = _office365Credentials.SerializedTokenCacheFormat;
 
 				if (_office365Credentials.SerializedTokenCache != null)
-					editedTimeline1.SerializedTokenCache = _office365Credentials.SerializedTokenCache.Select(d => (int)d).ToArray();
-				editedTimeline1.SourceAddress = "";
+					timeline.SerializedTokenCache = _office365Credentials.SerializedTokenCache.Select(d => (int)d).ToArray();
+				timeline.SourceAddress = "";
 				// CalendarList is null if no calendar load has succeeded, so this line throws and
 				// the catch reports the error.
 				var checkedCalendars = CalendarList.Where(d => d.IsChecked).ToArray();
@@ -320,12 +318,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				}
 
 				NoCalendarsSelectedMessageVisible = false;
-				editedTimeline1.SelectedCalendars = checkedCalendars.Select(d => d.Id).ToArray();
+				timeline.SelectedCalendars = checkedCalendars.Select(d => d.Id).ToArray();
 
 				if (State.EditedTimeline == null)
-					State.AddTimeline(editedTimeline1);
+					State.AddTimeline(timeline);
 				else
-					State.UpdateTimeline(editedTimeline1);
+					State.UpdateTimeline(timeline);
 
 				return true;
 			}
@@ -362,10 +360,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				return ((ExchangeCalendarTimeline)State.EditedTimeline).Color;
 
 			// New timelines get a fixed default colour. Edited ones keep their own colour.
-			return ColorHelper.RgbValuesToColor((byte)57, (byte)181, (byte)74);
+			return ColorHelper.RgbValuesToColor(57, 181, 74);
 		}
 
-		private bool AddExchangeCalendarSourceTimelineViewModel_CanAddTimeline()
+		private bool EnableTestConnectionCommand()
 		{
 			TestConnectionCommand.CanExecute = true;
 			return true;
