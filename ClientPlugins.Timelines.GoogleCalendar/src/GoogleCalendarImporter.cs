@@ -17,15 +17,15 @@ public class GoogleCalendarImporter(GoogleCalendarService googleCalendarService,
         // Blocks the calling thread on the async fetch with .Result, so a failed request surfaces
         // here wrapped in an AggregateException.
         return googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
-            .SelectMany((a) =>
+            .SelectMany(calendar =>
             {
                 // Each calendar gets its own group, created before its events so every activity
                 // can point at it.
                 Group group = createGroup();
 
-                group.Color = a.Color;
-                group.DisplayKey = group.DisplayName = a.Title;
-                group.SourceId = a.Id;
+                group.Color = calendar.Color;
+                group.DisplayKey = group.DisplayName = calendar.Title;
+                group.SourceId = calendar.Id;
 
                 Finkit.ManicTime.Shared.Time.DayStartShift dayStartShift = globalAppSettings
                     .GetSnapshot()
@@ -33,7 +33,7 @@ public class GoogleCalendarImporter(GoogleCalendarService googleCalendarService,
 
                 // All-day events always pass; timed events pass only when neither start-date
                 // comparison against the shifted range excludes them.
-                return a.CalendarEvents
+                return calendar.CalendarEvents
                     .Where(calendarEvent => calendarEvent.IsAllDay
                                             || !(calendarEvent.StartTime.DateTime.FromUnshiftedDateTime() >
                                                  from.AsStartDate(dayStartShift)) && !(

@@ -77,26 +77,26 @@ public class GoogleCalendarService
             await FillColors(timelineKey);
         }
 
-        var cals = await GetCalendarService(timelineKey).ConfigureAwait(false);
+        var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
 
-        return await GoogleApiService.GetCalendarEventsAsync(cals, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
+        return await GoogleApiService.GetCalendarEventsAsync(calendarService, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
     }
 
 
     public async Task<GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
     {
-        var cals = await GetCalendarService(timelineKey).ConfigureAwait(false);
+        var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
 
-        var calList = await GoogleApiService.GetCalendarListAsync(cals);
+        var calendarList = await GoogleApiService.GetCalendarListAsync(calendarService);
 
-        return calList.Items.Select(GetCalAsCal).ToArray();
+        return calendarList.Items.Select(ToCalendarListItem).ToArray();
     }
 
     private async Task FillColors(string timelineKey)
     {
-        var cals = await GetCalendarService(timelineKey).ConfigureAwait(false);
+        var calendarService = await GetCalendarService(timelineKey).ConfigureAwait(false);
 
-        CalendarColors = await GoogleApiService.GetColorsAsync(cals);
+        CalendarColors = await GoogleApiService.GetColorsAsync(calendarService);
     }
 
     private async Task<CalendarService> GetCalendarService(string timelineKey)
@@ -112,7 +112,7 @@ public class GoogleCalendarService
         });
     }
 
-    private GoogleCalendarListItem GetCalAsCal(CalendarListEntry item)
+    private GoogleCalendarListItem ToCalendarListItem(CalendarListEntry item)
     {
         return new GoogleCalendarListItem
         {

@@ -23,16 +23,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         /// is the key passed when obtaining credentials and the calendar list, so they stay tied to
         /// one timeline.
         /// </summary>
-        private readonly string documentId = Guid.NewGuid().ToString();
+        private readonly string newTimelineKey = Guid.NewGuid().ToString();
         private readonly GoogleCalendarService googleCalendarService;
         private DelegateCommand authorizeCommand;
         private string title;
         private bool connectionStatusVisible;
         private UserCredential credential;
-        private Exception exception;
+        private Exception error;
         private GoogleCalendarListItem[] calendarList;
         private bool calendarListVisible;
-        private string helpTopic;
+        private string connectionErrorHelpTopic;
         private CancellationTokenSource cancellationTokenSource;
 
         public AddGoogleCalendarTimelineViewModel(ITimelineFactory timelineFactory, GoogleCalendarService googleCalendarService)
@@ -88,18 +88,18 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         {
             get
             {
-                return exception;
+                return error;
             }
             set
             {
-                if (exception == value)
+                if (error == value)
                     return;
 
-                exception = value;
+                error = value;
                 // Changing Error changes ConnectionSuccessful, so its binding is refreshed as
                 // well.
                 OnPropertyChanged(nameof(ConnectionSuccessful));
-                ViewHelper.ShowError(WindowHost, exception);
+                ViewHelper.ShowError(WindowHost, error);
             }
         }
 
@@ -131,13 +131,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         public string ConnectionErrorHelpTopic
         {
-            get => helpTopic;
+            get => connectionErrorHelpTopic;
             set
             {
-                if (helpTopic == value)
+                if (connectionErrorHelpTopic == value)
                     return;
 
-                helpTopic = value;
+                connectionErrorHelpTopic = value;
                 OnPropertyChanged(nameof(ConnectionErrorHelpTopic));
             }
         }
@@ -245,7 +245,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> AuthorizeInternal()
         {
-            credential = await googleCalendarService.GetCredentialsAsync(documentId, cancellationTokenSource.Token);
+            credential = await googleCalendarService.GetCredentialsAsync(newTimelineKey, cancellationTokenSource.Token);
 
             return credential != null;
         }
@@ -258,7 +258,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             if (editedTimeline == null)
                 CalendarList =
-                    await googleCalendarService.GetCalendarList(documentId);
+                    await googleCalendarService.GetCalendarList(newTimelineKey);
             else
                 CalendarList =
                     await googleCalendarService.GetCalendarList(editedTimeline.TimelineKey);
@@ -308,7 +308,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
                 // The source is identified by TimelineKey, not by an address.
                 timeline.SourceAddress = String.Empty;
-                timeline.TimelineKey = documentId;
+                timeline.TimelineKey = newTimelineKey;
                 timeline.SourceTypeName = GoogleCalendarService.TimelineSourceTypeName;
             }
             else
