@@ -7,5 +7,5 @@ public class OutlookCalendar
     /// <summary>
     /// Outlook folder entry ID; null selects the default calendar.
     /// </summary>
-    public string? OutlookCalendarId { get; set; } // <- identyfikator z Outlooka
+    public string? OutlookCalendarId { get; set; }
 }

@@ -36,23 +36,23 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             var outlookCalendarTimeline = (OutlookCalendarTimeline) timeline;
             // The day start shift is read once per enumeration, so every day in the range uses the
             // same boundaries.
-            var dayStartShift = DayStartShiftAppSettingsExtensions.GetDayStartShift(globalAppSettings.GetSnapshot(null, false));
+            var dayStartShift = globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
             // Counting down from endDate yields the newest day first; if startDate is greater than
             // endDate, nothing is returned.
             for (int date = endDate; date >= startDate; date--)
             {
                 // Within each day, events are sorted by end time, latest first, so the whole
                 // sequence stays newest first.
-                foreach (var i in OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars,
+                foreach (var activity in OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars,
                              outlookCalendarTimeline.UseCategories,
                              () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(outlookCalendarTimeline),
                              () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(outlookCalendarTimeline),
-                             WindowsDayStartShiftHelper.AsStartDateTime(date, (TimeSpan)dayStartShift),
-                             WindowsDayStartShiftHelper.AsEndDateTime(date, (TimeSpan)dayStartShift),
+                             date.AsStartDateTime((TimeSpan)dayStartShift),
+                             date.AsEndDateTime((TimeSpan)dayStartShift),
                              (TimeSpan)dayStartShift)
                          .OrderByDescending(a => a.EndTime))
                 {
-                    yield return i;
+                    yield return activity;
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                         () => timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(outlookCalendarTimeline),
                                         fromLocalTime,
                                         toLocalTime,
-                                        (TimeSpan)DayStartShiftAppSettingsExtensions.GetDayStartShift(globalAppSettings.GetSnapshot(null, false))), Array.Empty<Finkit.ManicTime.Plugins.Folders.Folder>(), null)), null);
+                                        (TimeSpan)globalAppSettings.GetSnapshot(null, false).GetDayStartShift()), Array.Empty<Finkit.ManicTime.Plugins.Folders.Folder>(), null)), null);
                         }
                         catch (Exception e)
                         {

@@ -79,21 +79,20 @@ public static class OutlookCalendarImporter
             // still import.
             try
             {
-                var groups = (IEnumerable)Invoke(session, "Categories", BindingFlags.GetProperty);
-                foreach (var c in groups)
+                var categories = (IEnumerable)Invoke(session, "Categories", BindingFlags.GetProperty);
+                foreach (var category in categories)
                 {
-                    Group group;
-                    group = getNewGroup.Invoke();
-                    group.DisplayName = Invoke(c, "Name", BindingFlags.GetProperty).ToString();
+                    var group = getNewGroup();
+                    group.DisplayName = Invoke(category, "Name", BindingFlags.GetProperty).ToString();
                     group.DisplayKey = group.DisplayName;
                     // Outlook returns its own color enumeration, which is mapped to a timeline
                     // color.
-                    group.Color = OutlookGroups.MapOutlookColorToColor((int)Invoke(c, "Color", BindingFlags.GetProperty));
+                    group.Color = OutlookGroups.MapOutlookColorToColor((int)Invoke(category, "Color", BindingFlags.GetProperty));
                     group.SourceId = group.DisplayName;
                     outlookGroups.Add(group);
                 }
 
-                Marshal.ReleaseComObject(groups);
+                Marshal.ReleaseComObject(categories);
             }
             catch (COMException)
             {
@@ -108,7 +107,7 @@ public static class OutlookCalendarImporter
                 object folder = outlookCalendar.OutlookCalendarId == null ? Invoke(session, "GetDefaultFolder", BindingFlags.InvokeMethod, [9]) : Invoke(outlookSession, "GetFolderFromID", BindingFlags.InvokeMethod, [outlookCalendar.OutlookCalendarId]);
                 object items = Invoke(folder, "Items", BindingFlags.InvokeMethod, null);
 
-                var defaultGroup = getNewGroup.Invoke();
+                var defaultGroup = getNewGroup();
                 defaultGroup.SourceId = outlookCalendar.OutlookCalendarId;
                 defaultGroup.DisplayName = outlookCalendar.Name;
                 defaultGroup.DisplayKey = defaultGroup.DisplayName;
@@ -150,7 +149,7 @@ public static class OutlookCalendarImporter
                     string categories = Invoke(item, "Categories", BindingFlags.GetProperty, null).ToString();
                     string entryId = Invoke(item, "EntryID", BindingFlags.GetProperty, null).ToString();
 
-                    var activity = getNewActivity.Invoke();
+                    var activity = getNewActivity();
                     activity.SourceId = entryId;
                     activity.DisplayName = subject + (!string.IsNullOrEmpty(location) ? $" ({location})" : "");
 
@@ -168,7 +167,7 @@ public static class OutlookCalendarImporter
 
                         if (!categoryGroups.ContainsKey(categoryName.ToLower()))
                         {
-                            var categoryGroup = getNewGroup.Invoke();
+                            var categoryGroup = getNewGroup();
                             categoryGroup.DisplayName = categoryName;
                             categoryGroup.DisplayKey = categoryGroup.DisplayName;
                             // The color is derived from the name, so the same subject gets the
@@ -296,7 +295,7 @@ public static class OutlookCalendarImporter
                     {
                         Name = string.IsNullOrEmpty(prefix)
                                   ? name.ToString()
-                                  : prefix + "/" + (name != null ? name.ToString() : null),
+                                  : prefix + "/" + name?.ToString(),
                         Id = entryId.ToString(),
                     });
                 }
@@ -307,7 +306,7 @@ public static class OutlookCalendarImporter
                 {
                     AddCalendarFolders(
                         folderList,
-                        string.IsNullOrEmpty(prefix) ? name.ToString() : prefix + "/" + (name != null ? name.ToString() : null),
+                        string.IsNullOrEmpty(prefix) ? name.ToString() : prefix + "/" + name?.ToString(),
                         next,
                         recursiveDepth + 1);
                 }
