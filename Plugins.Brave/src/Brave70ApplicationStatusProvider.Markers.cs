@@ -9,7 +9,7 @@ namespace Plugins.Brave
         private const string BusyUnicodeHeader = "\u25CF";
 
         /// <summary>The text after the window title: it must start with a visible character.</summary>
-        private const string Brave70RussianClientRegEx = @"^\S";
+        private const string TextAfterTitleRegEx = @"^\S";
 
         private const char UnicodeBusyCharacter = '\u25CF';
 

@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using Plugins.Common;
 using System.Text.RegularExpressions;
 using UIAComWrapper;
-using static Finkit.ManicTime.Shared.ObjectExtensions;
 
 namespace Plugins.Brave
 {
@@ -12,19 +11,19 @@ namespace Plugins.Brave
     public partial class Brave70ApplicationStatusProvider : IApplicationStatusProvider
     {
         private readonly ILogger<Brave70ApplicationStatusProvider> _logger;
-        private readonly Brave70RussianClientAutomation _brave70RussianClientAutomation;
+        private readonly Brave70TabGroupAutomation _brave70TabGroupAutomation;
 
         public Brave70ApplicationStatusProvider(ILoggerFactory loggerFactory)
         {
             _logger = loggerFactory.CreateLogger<Brave70ApplicationStatusProvider>();
-            _brave70RussianClientAutomation = new Brave70RussianClientAutomation(loggerFactory);
+            _brave70TabGroupAutomation = new Brave70TabGroupAutomation(loggerFactory);
         }
 
         /// <summary>
         /// An element without a name cannot carry a busy marker, so it reports not busy rather than
         /// failing.
         /// </summary>
-        private bool IsBusyByRussianClient(nint windowHandle)
+        private bool IsBusy(nint windowHandle)
         {
             AutomationElement element = AutomationElement.FromHandle(windowHandle);
             if (element is null || string.IsNullOrEmpty(element.Current.Name))
@@ -36,11 +35,11 @@ namespace Plugins.Brave
             {
                 // Errors while reading the title are logged and treated as not busy, so the status
                 // falls back to running.
-                return IsBusyByRussianClient(windowHandle, element.Current.Name);
+                return IsBusy(windowHandle, element.Current.Name);
             }
             catch (Exception exception)
             {
-                _logger.LogError(exception, $"Error in obtaining Brave application status.");
+                _logger.LogError(exception, "Error in obtaining Brave application status.");
             }
 
             return false;
@@ -57,7 +56,7 @@ namespace Plugins.Brave
                 return null;
             }
 
-            return IsBusyByRussianClient(windowHandle)
+            return IsBusy(windowHandle)
                 ? ApplicationStatus.Busy
                 : ApplicationStatus.Running;
         }
@@ -66,7 +65,7 @@ namespace Plugins.Brave
         /// Compares the automation name of the window with its plain window title to find the
         /// marker left after the browser name.
         /// </summary>
-        private bool IsBusyByRussianClient(nint windowHandle, string elementName)
+        private bool IsBusy(nint windowHandle, string elementName)
         {
             string browserName = BraveHelpers.ReadWindowTitle(windowHandle);
             if (browserName is null)
@@ -90,7 +89,7 @@ namespace Plugins.Brave
 
             // Checking the regex first guarantees the remaining text is non-empty before its first
             // character is read.
-            if (Regex.IsMatch(restOfElementName, Brave70RussianClientRegEx))
+            if (Regex.IsMatch(restOfElementName, TextAfterTitleRegEx))
             {
                 char firstCharacter = restOfElementName[0];
                 // Busy when the leading character is the busy marker.
@@ -113,21 +112,21 @@ namespace Plugins.Brave
 
         private bool IsTabGroup(nint windowHandle)
         {
-            return _brave70RussianClientAutomation.TestRules(windowHandle);
+            return _brave70TabGroupAutomation.TestRules(windowHandle);
         }
 
         /// <summary>
         /// Detects a tab group by finding, three panes down, a button whose name matches the tab
         /// group icon name.
         /// </summary>
-        public class Brave70RussianClientAutomation
+        public class Brave70TabGroupAutomation
         {
             private readonly AutomationPath _automationPath;
-            private readonly ILogger<Brave70RussianClientAutomation> _logger;
+            private readonly ILogger<Brave70TabGroupAutomation> _logger;
 
-            public Brave70RussianClientAutomation(ILoggerFactory loggerFactory)
+            public Brave70TabGroupAutomation(ILoggerFactory loggerFactory)
             {
-                _logger = loggerFactory.CreateLogger<Brave70RussianClientAutomation>();
+                _logger = loggerFactory.CreateLogger<Brave70TabGroupAutomation>();
 
                 AutomationNodeRule[] nodeRules =
                 [
@@ -142,7 +141,7 @@ namespace Plugins.Brave
 
             public bool TestRules(nint windowHandle)
             {
-                _logger.LogDebug($"[Brave] Test tab group icon call");
+                _logger.LogDebug("[Brave] Test tab group icon call");
                 return _automationPath.TestPath(windowHandle);
             }
         }

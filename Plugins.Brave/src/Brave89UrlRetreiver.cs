@@ -41,7 +41,7 @@ namespace Plugins.Brave
         /// <summary>
         /// The title argument is accepted but not used in the decision.
         /// </summary>
-        private static bool IsBrave89(string name, int? majorVersion, string promt)
+        private static bool IsBrave89(string name, int? majorVersion, string windowTitle)
         {
             if (!BraveHelpers.IsBraveProcess(name))
             {
