@@ -9,9 +9,9 @@ namespace Plugins.CustomTitle;
 /// </summary>
 public class AutomaticDestinationWithTimestamp
 {
-    private readonly AutomaticDestination automaticDestination; // global::JumpList.Automatic.AutomaticDestination
+    private readonly AutomaticDestination automaticDestination;
 
-	private readonly DateTime timestamp; // global::System.DateTime
+	private readonly DateTime timestamp;
 
 	public AutomaticDestination AutomaticDestination => automaticDestination;
 

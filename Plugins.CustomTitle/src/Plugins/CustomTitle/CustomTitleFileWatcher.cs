@@ -8,21 +8,21 @@ namespace Plugins.CustomTitle;
 
 public class CustomTitleFileWatcher
 {
-    private readonly object lockObject; // object
+    private readonly object lockObject;
 
-    private EventHandler? changedHandler; // EventHandler
+    private EventHandler? changedHandler;
 
-    private FileSystemWatcher? fileWatcher; // FileSystemWatcher
+    private FileSystemWatcher? fileWatcher;
 
-    private FileSystemWatcher? directoryWatcher; // FileSystemWatcher
+    private FileSystemWatcher? directoryWatcher;
 
-    private readonly string filePath; // string
+    private readonly string filePath;
 
-    private readonly string fileName; // string
+    private readonly string fileName;
 
-    private readonly string directoryPath; // string
+    private readonly string directoryPath;
 
-    private readonly string parentDirectoryPath; // string
+    private readonly string parentDirectoryPath;
 
 	/// <summary>
 	/// Lock-free subscription: the compare-exchange loop retries until no other thread has replaced
@@ -80,17 +80,17 @@ public class CustomTitleFileWatcher
 				// two sets raising events.
 				Stop();
 				this.fileWatcher = new(this.parentDirectoryPath, this.fileName);
-				this.fileWatcher.Changed += new(this.OnFileEvent);
-				this.fileWatcher.Created += new(this.OnFileEvent);
-				this.fileWatcher.Deleted += new(this.OnFileEvent);
-				this.fileWatcher.Renamed += new(this.OnFileEvent);
+				this.fileWatcher.Changed += this.OnFileEvent;
+				this.fileWatcher.Created += this.OnFileEvent;
+				this.fileWatcher.Deleted += this.OnFileEvent;
+				this.fileWatcher.Renamed += this.OnFileEvent;
 				// The filter matches the file name at any depth under the grandparent, so events
 				// for the file in its own folder are seen; OnFileEvent then narrows them to the
 				// exact path.
 				this.fileWatcher.IncludeSubdirectories = true;
 				this.fileWatcher.EnableRaisingEvents = true;
 				this.directoryWatcher = new(this.parentDirectoryPath);
-				this.directoryWatcher.Renamed += new(this.OnDirectoryRenamed);
+				this.directoryWatcher.Renamed += this.OnDirectoryRenamed;
 				this.directoryWatcher.IncludeSubdirectories = true;
 				this.directoryWatcher.EnableRaisingEvents = true;
 			}
@@ -112,17 +112,17 @@ public class CustomTitleFileWatcher
 				// Events are disabled before unhooking so no handler runs on a watcher being
 				// disposed.
 				this.fileWatcher.EnableRaisingEvents = false;
-				this.fileWatcher.Changed -= new(this.OnFileEvent);
-				this.fileWatcher.Created -= new(this.OnFileEvent);
-				this.fileWatcher.Deleted -= new(this.OnFileEvent);
-				this.fileWatcher.Renamed -= new(this.OnFileEvent);
+				this.fileWatcher.Changed -= this.OnFileEvent;
+				this.fileWatcher.Created -= this.OnFileEvent;
+				this.fileWatcher.Deleted -= this.OnFileEvent;
+				this.fileWatcher.Renamed -= this.OnFileEvent;
 				this.fileWatcher.Dispose();
 				this.fileWatcher = null;
 			}
 			if (this.directoryWatcher != null)
 			{
 				this.directoryWatcher.EnableRaisingEvents = false;
-				this.directoryWatcher.Renamed -= new(this.OnDirectoryRenamed);
+				this.directoryWatcher.Renamed -= this.OnDirectoryRenamed;
 				this.directoryWatcher.Dispose();
 				this.directoryWatcher = null;
 			}

@@ -12,7 +12,7 @@ public class CustomTitlePlugin : IDisposable
 {
 	private readonly CustomTitleRetreiver _customTitleRetreiver;
 	private readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
-	private readonly IDisposable _ruleFileLocationSubscription;
+	private readonly IDisposable _appSettingsSubscription;
 
 	public CustomTitlePlugin(GlobalAppSettings appSettings, JumpListRecentFileRetriever jumpListRecentFileRetriever, CustomTitleRetreiver customTitleRetreiver)
 	{
@@ -22,7 +22,7 @@ public class CustomTitlePlugin : IDisposable
 		// One snapshot drives the initial jump-list state and the data directory, so both reflect
 		// the same settings before the subscription starts.
 		var settingsSnapshot = appSettings.GetSnapshot();
-		SubscribeToAppSettings(settingsSnapshot);
+		ApplyAppSettings(settingsSnapshot);
 		MigrateRuleFileLocationIfNeeded(
 			Path.Combine(settingsSnapshot.DataDir(), "ApplicationTracking.json"),
 			customTitleRetreiver.GetLocalRulesFilePath());
@@ -32,10 +32,10 @@ public class CustomTitlePlugin : IDisposable
 
 		// Later settings changes re-apply the jump-list flag; this subscription is released in
 		// Dispose.
-		_ruleFileLocationSubscription = appSettings.SafeSubscribe(SubscribeToAppSettings);
+		_appSettingsSubscription = appSettings.SafeSubscribe(ApplyAppSettings);
 	}
 
-	private void SubscribeToAppSettings(IGlobalAppSettingsSnapshot settingsSnapshot)
+	private void ApplyAppSettings(IGlobalAppSettingsSnapshot settingsSnapshot)
 	{
 		var enabled = settingsSnapshot.Get<bool?>("jumpListRetriever.enabled");
 		// A missing or null setting leaves jump-list reading disabled.
@@ -49,7 +49,7 @@ public class CustomTitlePlugin : IDisposable
 			if (!File.Exists(oldRulesFilePath)) return;
 
 			// Remove default file from old location.
-			if (File.ReadAllText(oldRulesFilePath) == Resource.LocalizedString)
+			if (File.ReadAllText(oldRulesFilePath) == Resource.DefaultRulesFile)
 			{
 				File.Delete(oldRulesFilePath);
 				return;
@@ -59,7 +59,7 @@ public class CustomTitlePlugin : IDisposable
 			{
 				// An edited file at the new location wins; the old file is left in place
 				// untouched.
-				if (File.ReadAllText(newRulesFilePath) != Resource.LocalizedString) return;
+				if (File.ReadAllText(newRulesFilePath) != Resource.DefaultRulesFile) return;
 
 				File.Delete(newRulesFilePath);
 				// File.Move fails when the target exists, so the default file is deleted first.
@@ -85,7 +85,7 @@ public class CustomTitlePlugin : IDisposable
 			if (File.Exists(newRulesFilePath)) return;
 
 			CreateDirectoryIfMissing(newRulesFilePath);
-			File.WriteAllText(newRulesFilePath, Resource.LocalizedString);
+			File.WriteAllText(newRulesFilePath, Resource.DefaultRulesFile);
 			ApplicationLog.WriteInfo("Deleted default rule file from {0}", newRulesFilePath);
 		}
 		catch (Exception ex)
@@ -106,7 +106,7 @@ public class CustomTitlePlugin : IDisposable
 
 	public void Dispose()
 	{
-		_ruleFileLocationSubscription.Dispose();
+		_appSettingsSubscription.Dispose();
 		_customTitleRetreiver.Dispose();
 	}
 }

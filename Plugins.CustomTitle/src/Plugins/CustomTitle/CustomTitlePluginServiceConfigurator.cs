@@ -16,13 +16,12 @@ namespace Plugins.CustomTitle
 
 		public void ConfigureServices(IServiceCollection services)
 		{
-			CustomTitleRetreiver customTitleRetreiver = null;
 			var jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
 
 			// Registered as an instance so the title retriever below and the container share one
 			// object.
 			services.AddSingleton<JumpListRecentFileRetriever>(jumpListRecentFileRetriever);
-			customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
+			var customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
 			services.AddSingleton<CustomTitleRetreiver>(customTitleRetreiver);
 			// The same instance serves both registrations, so state set through either type is
 			// shared.

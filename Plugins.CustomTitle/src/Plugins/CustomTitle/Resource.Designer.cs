@@ -56,9 +56,9 @@ namespace Plugins.CustomTitle {
         /// <summary>
         ///   Looks up a localized string.
         /// </summary>
-        internal static string LocalizedString {
+        internal static string DefaultRulesFile {
             get {
-                return CachedResourceManager.GetString("JumplistsRelativePath", resourceCulture);
+                return CachedResourceManager.GetString("DefaultRulesFile", resourceCulture);
             }
         }
     }
