@@ -16,7 +16,7 @@ namespace Plugins.Socket
                 return;
 
             _socketServer = new WebSocketServer(IPAddress.Loopback, _socketPort, false);
-            _socketServer.Log.Output = HandleCelanupDictionarAction;
+            _socketServer.Log.Output = WriteServerLog;
             _socketServer.AddWebSocketService<DocumentExtension>(ServicePath);
             _socketServer.Start();
         }

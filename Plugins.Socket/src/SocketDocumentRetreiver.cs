@@ -13,8 +13,7 @@ namespace Plugins.Socket
 
         public DocumentInfo? GetDocument(ApplicationInfo application)
         {
-            var doc = DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
-            return doc;
+            return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Plugins.Socket
     {
         public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle)
         {
-                bool? isPrivate = DocumentSocketServer.IsPrivate(process.ProcessName, process.ProcessId!);
+                bool? isPrivate = DocumentSocketServer.IsPrivate(process.ProcessName, process.ProcessId);
                 
                 if (isPrivate is not null)
                     return (bool)isPrivate ? ApplicationStatus.Anonymous : ApplicationStatus.Undefined;
