@@ -18,7 +18,7 @@ public class CustomTitleTests
     }
 
     /// <summary>
-    /// Job 18 as the configurator joins the retriever: the part's assembly folder, a content folder holding
+    /// The title rules as the configurator joins the retriever: the part's assembly folder, a content folder holding
     /// regex.txt, and a jump-list retriever made without its constructor, so it stays disabled and reads no table.
     /// Columns: 0 process, 1 title pattern, 4 name pattern, 6 name replacement, 7 group replacement.
     /// </summary>

@@ -36,7 +36,7 @@ public class ExchangeCalendarTests
     static string Data(string file, [CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source)!, file);
 
     [Fact]
-    public void Job1_RegistersTimelineTypeSourceTypeLoaderAndFetcher()
+    public void RegistersTimelineTypeSourceTypeLoaderAndFetcher()
     {
         var host = new PartHost("001", Path.GetTempPath());
         var timelineTypes = (TimelineTypeRegistry)host.Services.GetService(typeof(TimelineTypeRegistry))!;
@@ -53,7 +53,7 @@ public class ExchangeCalendarTests
     }
 
     [Fact]
-    public void Job2_DayViewOfSelectedCalendars_GroupedPerCalendar_InAccountTimeZone_Clipped()
+    public void DayViewOfSelectedCalendars_GroupedPerCalendar_InAccountTimeZone_Clipped()
     {
         var lines = Run($"dayview {Data("ExchangeTimeline.json")} 2026-12-15").Split(Environment.NewLine);
 
@@ -73,7 +73,7 @@ public class ExchangeCalendarTests
     }
 
     [Fact]
-    public void Job2_DayViewWithoutSelection_ShowsDefaultCalendarsInOneGroup()
+    public void DayViewWithoutSelection_ShowsDefaultCalendarsInOneGroup()
     {
         var output = Run($"dayview {Data("ExchangeTimelineDefault.json")} 2026-12-15");
 
@@ -84,7 +84,7 @@ public class ExchangeCalendarTests
     }
 
     [Fact]
-    public void Job2_DayViewIsTheSameUnderCulturesWithOtherTimeSeparatorsAndCalendars()
+    public void DayViewIsTheSameUnderCulturesWithOtherTimeSeparatorsAndCalendars()
     {
         var command = $"dayview {Data("ExchangeTimeline.json")} 2026-12-15";
         var saved = CultureInfo.CurrentCulture;
@@ -105,7 +105,7 @@ public class ExchangeCalendarTests
     }
 
     [Fact]
-    public void Job3_FetchOfRange_AscendingEndTime_EachDayItsOwnAllDayItems()
+    public void FetchOfRange_AscendingEndTime_EachDayItsOwnAllDayItems()
     {
         var lines = Run($"fetch {Data("ExchangeTimeline.json")} 2026-12-15 2026-12-16").Split(Environment.NewLine);
 

@@ -48,7 +48,7 @@ public class GoogleCalendarTests
     private static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines);
 
     [Fact]
-    public void Job7_loads_and_registers_timeline_type_factories_fetcher_source_type_wizard_and_day_view_loader()
+    public void Loads_and_registers_timeline_type_factories_fetcher_source_type_wizard_and_day_view_loader()
     {
         var host = new PartHost("002", ContentDir);
         var timelines = host.Services.GetRequiredService<TimelineTypeRegistry>();
@@ -68,7 +68,7 @@ public class GoogleCalendarTests
     /// midnight is clipped to the day; events of other days are left out.
     /// </summary>
     [Fact]
-    public void Job8_day_view_shows_the_days_events_of_the_chosen_calendars_grouped_with_their_colours()
+    public void Day_view_shows_the_days_events_of_the_chosen_calendars_grouped_with_their_colours()
     {
         var host = new PartHost("002", ContentDir);
 
@@ -82,7 +82,7 @@ public class GoogleCalendarTests
     }
 
     [Fact]
-    public void Job9_fetch_returns_each_days_events_newest_day_first_latest_end_first()
+    public void Fetch_returns_each_days_events_newest_day_first_latest_end_first()
     {
         var host = new PartHost("002", ContentDir);
 
@@ -127,10 +127,10 @@ public class GoogleCalendarTests
     }
 
     /// <summary>
-    /// Job 10, editing a timeline whose calendars cannot be listed: the page shows the error instead of losing it.
+    /// The wizard, editing a timeline whose calendars cannot be listed: the page shows the error instead of losing it.
     /// </summary>
     [Fact]
-    public void Job10_wizard_shows_the_error_when_an_edited_timelines_calendars_cannot_be_listed()
+    public void Wizard_shows_the_error_when_an_edited_timelines_calendars_cannot_be_listed()
     {
         var host = new PartHost("002", ContentDir);
         var wizard = (AddGoogleCalendarTimelineViewModel)host.Services.GetRequiredService<SourceTypeRegistry>().AddTimelineViewModelFactories[Type]();
